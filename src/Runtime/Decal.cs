@@ -64,6 +64,8 @@ namespace EvveLor
         {
             Decal decal = new Decal();
             decal.matrix = Matrix4x4.TRS(position, rotation, scale);
+            decal.hasAlbedo = atlas.albedoAtlas != null;
+            decal.hasNormal = atlas.normalsAtlas != null;
             decal.SetProperties(atlas, atlasItemIndex, decal.matrix, Color.white, 1f, 1f, false);
             decal.AddToRendering();
             return decal;

@@ -39,11 +39,13 @@ namespace EvveLor
             if (decal == null) { decal = new Decal(); }
             UpdateDecal();
             RegisterDecal();
+            SetDynamic(dynamic);
         }
 
         public void OnDisable()
         {
             UnRegisterDecal();
+            SetDynamic(false);
         }
 
         /// <summary> Re-registration handles re-writing the gpu data when modifying properties such as layer
@@ -62,7 +64,7 @@ namespace EvveLor
             if (!enabled) { return; }
             if (!gameObject.activeInHierarchy) { return; }
             if (atlas == null) { return; }
-            if (decal != null) { decal.AddToRendering(); }
+            if (decal != null) { decal.layer = layer; decal.AddToRendering(); }
         }
 
         /// <summary> Removes the decal and updates the rendering </summary>
@@ -76,9 +78,9 @@ namespace EvveLor
         {
             if (gameObject.scene.name == null) { return; }
             if (!atlas) { return; }
-            SetName();
             SetDynamic(dynamic);
             UpdateDecal();
+            SetName();
         }
 
         /// <summary> Renames the "game object" the decal is attached to </summary>
