@@ -27,6 +27,11 @@ namespace EvveLor.Tests
                 "DrawMeshInstanced", "DrawMeshInstanced", "ClearRenderTarget", "ReleaseTemporaryRT" }, buffer.commands.Select(c => c.name));
             Assert.Equal(new[] { (1, 2), (1, 1), (0, 2), (0, 1) }, buffer.commands.Where(c => c.material != null).Select(c => (c.shaderPass, c.count)));
 
+            renderer.renderRoughness = true;
+            Camera.onPostRender(camera);
+            Assert.Equal(new[] { 2, 2, 1, 1, 0, 0 }, buffer.commands.Where(c => c.material != null).Select(c => c.shaderPass));
+
+            renderer.renderRoughness = false;
             renderer.useGPUInstancing = false;
             Camera.onPostRender(camera);
             Assert.Equal(new[] { 1, 1, 1, 0, 0, 0 }, buffer.commands.Where(c => c.name == "DrawMesh").Select(c => c.shaderPass));

@@ -84,6 +84,7 @@ namespace EvveLor
             cmd = new CommandBuffer();
             diffuseMRT = new RenderTargetIdentifier[] { BuiltinRenderTextureType.GBuffer0, BuiltinRenderTextureType.CameraTarget };
             normalMRT = new RenderTargetIdentifier[] { BuiltinRenderTextureType.GBuffer2 };
+            roughnessMRT = new RenderTargetIdentifier[] { BuiltinRenderTextureType.GBuffer1 };
             if (props == null)
             {
                 props = new MaterialPropertyBlock();
@@ -168,8 +169,8 @@ namespace EvveLor
             {
                 cmd.GetTemporaryRT(roughnessID, -(int)accuracy, -(int)accuracy);
                 cmd.Blit(BuiltinRenderTextureType.GBuffer1, roughnessID);
-                cmd.SetRenderTarget(normalMRT, BuiltinRenderTextureType.CameraTarget);
-                DrawLayers(DecalSystem.normalsLayers, Pass.Normal);
+                cmd.SetRenderTarget(roughnessMRT, BuiltinRenderTextureType.CameraTarget);
+                DrawLayers(DecalSystem.normalsLayers, Pass.Roughness);
             }
             if (renderNormals)
             {

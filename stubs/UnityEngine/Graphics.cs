@@ -120,7 +120,8 @@ namespace UnityEngine.Rendering
     public class CommandBuffer
     {
         /// <summary> Stand-in only, a member that Unity lacks: one call that the buffer recorded. For draws: the mesh,
-        /// material, pass and instance count, a copy of the matrices and of the property values at the time </summary>
+        /// material, pass and instance count, a copy of the matrices and of the property values at the time; for
+        /// SetRenderTarget: the count of colour targets </summary>
         public sealed record Command(string name, Mesh mesh = null, Material material = null, int shaderPass = 0, int count = 0,
             Matrix4x4[] matrices = null, Dictionary<int, object> properties = null);
 
@@ -133,7 +134,7 @@ namespace UnityEngine.Rendering
         public void GetTemporaryRT(int nameID, int width, int height) => commands.Add(new Command(nameof(GetTemporaryRT)));
         public void ReleaseTemporaryRT(int nameID) => commands.Add(new Command(nameof(ReleaseTemporaryRT)));
         public void Blit(RenderTargetIdentifier source, RenderTargetIdentifier dest) => commands.Add(new Command(nameof(Blit)));
-        public void SetRenderTarget(RenderTargetIdentifier[] colors, RenderTargetIdentifier depth) => commands.Add(new Command(nameof(SetRenderTarget)));
+        public void SetRenderTarget(RenderTargetIdentifier[] colors, RenderTargetIdentifier depth) => commands.Add(new Command(nameof(SetRenderTarget), count: colors.Length));
         public void ClearRenderTarget(bool clearDepth, bool clearColor, Color backgroundColor) => commands.Add(new Command(nameof(ClearRenderTarget)));
 
         public void DrawMeshInstanced(Mesh mesh, int submeshIndex, Material material, int shaderPass, Matrix4x4[] matrices, int count, MaterialPropertyBlock properties)
