@@ -170,7 +170,7 @@ namespace EvveLor
                 transform.TransformPoint(new Vector3(DecalBounds.max.x, DecalMaxY, DecalBounds.min.z)),
             };
 
-            float maxY = 0.5f;
+            float maxY = DecalSystem.MIN_DECAL_HEIGHT;
             foreach (var outlineDirection in outlineDirections)
             {
                 if (Physics.Raycast(outlineDirection, selectedDir, out hit, DecalMaxY * 10f, -1, QueryTriggerInteraction.Ignore))
