@@ -162,7 +162,7 @@ namespace EvveLor
             }
 
             // outline raycasts #1,2,3,4
-            Vector3[] outlineDirections = new Vector3[]{
+            Vector3[] outlinePoints = new Vector3[]{
                 transform.TransformPoint(new Vector3(0, DecalMaxY, 0)),
                 transform.TransformPoint(new Vector3(DecalBounds.min.x, DecalMaxY, DecalBounds.min.z)),
                 transform.TransformPoint(new Vector3(DecalBounds.min.x, DecalMaxY, DecalBounds.max.z)),
@@ -171,12 +171,11 @@ namespace EvveLor
             };
 
             float maxY = DecalSystem.MIN_DECAL_HEIGHT;
-            foreach (var outlineDirection in outlineDirections)
+            foreach (var outlinePoint in outlinePoints)
             {
-                if (Physics.Raycast(outlineDirection, selectedDir, out hit, DecalMaxY * 10f, -1, QueryTriggerInteraction.Ignore))
+                if (Physics.Raycast(outlinePoint, selectedDir, out hit, DecalMaxY * 10f, -1, QueryTriggerInteraction.Ignore))
                 {
-                    float hitLocal = hit.distance;
-                    if (hitLocal > maxY) { maxY = hitLocal; }
+                    if (hit.distance > maxY) { maxY = hit.distance; }
                 }
             }
             transform.localScale = new Vector3(transform.localScale.x, maxY, transform.localScale.z);
