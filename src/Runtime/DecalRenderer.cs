@@ -193,9 +193,9 @@ namespace EvveLor
 
         private void DrawLayers(SortedDictionary<int, List<DecalBatch>> layers, Pass shaderPass)
         {
-            foreach (var key in layers)
+            foreach (var layer in layers)
             {
-                DrawBatches(key.Value, shaderPass);
+                DrawBatches(layer.Value, shaderPass);
             }
         }
 

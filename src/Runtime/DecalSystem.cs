@@ -103,10 +103,10 @@ namespace EvveLor
         }
 
         /// <summary> Clears a complete rendering layer of all batches </summary>
-        private static void ClearLayer(int i, SortedDictionary<int, List<DecalBatch>> layers)
+        private static void ClearLayer(int layerNum, SortedDictionary<int, List<DecalBatch>> layers)
         {
             // The layer is empty, so let's remove it
-            layers.Remove(i);
+            layers.Remove(layerNum);
         }
 
         /// <summary> Add the decal to the specified batch, but also automatically sets gpu infromation by calling
@@ -157,23 +157,23 @@ namespace EvveLor
         }
 
         /// <summary> Validates that there's still decals in the layer, and that there is a valid batch obviously </summary>
-        private static void ValidateLayerAndBatch(SortedDictionary<int, List<DecalBatch>> layer, int layerNum, DecalBatch batch)
+        private static void ValidateLayerAndBatch(SortedDictionary<int, List<DecalBatch>> layers, int layerNum, DecalBatch batch)
         {
-            if (layer.ContainsKey(layerNum))
+            if (layers.ContainsKey(layerNum))
             {
                 // find all batches matching the specified id and remove them
-                int batchIndex = layer[layerNum].FindIndex(b => b.id == batch.id);
-                DecalBatch activeBatch = layer[layerNum][batchIndex];
+                int batchIndex = layers[layerNum].FindIndex(b => b.id == batch.id);
+                DecalBatch activeBatch = layers[layerNum][batchIndex];
                 // remove the batch if it is empty
                 if (activeBatch.decals.Count == 0)
                 {
-                    layer[layerNum].Remove(activeBatch);
+                    layers[layerNum].Remove(activeBatch);
                     batchCount--;
                 }
                 // If the layer is empty, we need to clear it:
-                if (layer[layerNum].Count == 0)
+                if (layers[layerNum].Count == 0)
                 {
-                    ClearLayer(layerNum, layer);
+                    ClearLayer(layerNum, layers);
                 }
             }
         }
