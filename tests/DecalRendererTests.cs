@@ -10,7 +10,7 @@ namespace EvveLor.Tests
         private static Camera NewCamera() => new GameObject("Camera").AddComponent<Camera>();
 
         [Fact]
-        public void J4_RendererRecordsNormalsThenAlbedoLayerByLayer()
+        public void RendererRecordsNormalsThenAlbedoLayerByLayer()
         {
             DecalAtlas atlas = Atlas();
             Projector(atlas, layer: 1);

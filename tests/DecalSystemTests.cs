@@ -10,7 +10,7 @@ namespace EvveLor.Tests
         private static readonly Vector3 one = new Vector3(1, 1, 1);
 
         [Fact]
-        public void J2_DecalFromCodeIsDrawnMovedBetweenLayersAndRemoved()
+        public void DecalFromCodeIsDrawnMovedBetweenLayersAndRemoved()
         {
             Quaternion rotation = Quaternion.FromToRotation(Vector3.up, Vector3.right);
             Decal decal = Decal.Intantiate(Atlas(), 1, new Vector3(1, 2, 3), rotation, new Vector3(2, 1, 2));
@@ -35,7 +35,7 @@ namespace EvveLor.Tests
         }
 
         [Fact]
-        public void J3_BatchesSplitByMaterialAndSizeAndCompactOnRemoval()
+        public void BatchesSplitByMaterialAndSizeAndCompactOnRemoval()
         {
             DecalAtlas atlas = Atlas();
             Decal first = Decal.Intantiate(atlas, 0, new Vector3(1, 0, 0), Quaternion.identity, one);

@@ -7,7 +7,7 @@ namespace EvveLor.Tests
     public class ProjectorTests : SceneTest
     {
         [Fact]
-        public void J1_ProjectorRegistersItsDecalInItsLayerUntilDisabled()
+        public void ProjectorRegistersItsDecalInItsLayerUntilDisabled()
         {
             DecalAtlas atlas = Atlas();
             DecalProjector projector = Projector(atlas, item: 1, layer: 2);
@@ -53,7 +53,7 @@ namespace EvveLor.Tests
         }
 
         [Fact]
-        public void J5_DynamicProjectorFollowsItsTransformOnUpdate()
+        public void DynamicProjectorFollowsItsTransformOnUpdate()
         {
             DecalProjector projector = Projector(Atlas(), dynamic: true);
             DecalRenderer renderer = new GameObject("Renderer").AddComponent<DecalRenderer>();
@@ -75,7 +75,7 @@ namespace EvveLor.Tests
         }
 
         [Fact]
-        public void J6_OnValidateRenamesAfterTheNewItemAndAppliesDynamic()
+        public void OnValidateRenamesAfterTheNewItemAndAppliesDynamic()
         {
             DecalProjector projector = Projector(Atlas(), item: 0, layer: 1);
             projector.autoName = true;
@@ -89,7 +89,7 @@ namespace EvveLor.Tests
         }
 
         [Fact]
-        public void J7_AutoAlignSitsOnTheFloorAndDragAlignOnThePointGiven()
+        public void AutoAlignSitsOnTheFloorAndDragAlignOnThePointGiven()
         {
             Box(new Vector3(0, -0.5f, 0), new Vector3(10, 1, 10));
             DecalProjector projector = Projector(Atlas());
@@ -119,7 +119,7 @@ namespace EvveLor.Tests
         }
 
         [Fact]
-        public void J8_RefreshDecalsReRegistersEveryProjector()
+        public void RefreshDecalsReRegistersEveryProjector()
         {
             DecalProjector first = Projector(Atlas()), second = Projector(Atlas());
             DecalRenderer renderer = new GameObject("Renderer").AddComponent<DecalRenderer>();
