@@ -1,4 +1,4 @@
-// The start: does the engine's part that Unity does for a scene, through the engine stand-in (stubs/UnityEngine).
+// An example program: it does the engine's part that Unity does for a scene, through the engine stand-in (stubs/UnityEngine).
 // It makes the objects, runs one frame and prints what the camera's decal buffer recorded.
 using System;
 using EvveLor;
